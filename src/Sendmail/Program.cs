@@ -122,18 +122,19 @@ namespace QuareVel.Sendmail
                 {
                     Byte[] b = new Byte[1024];
                     UTF8Encoding enc = new UTF8Encoding(true);
+                    // One decoder for all chunks keeps a character whose bytes cross two chunks.
+                    Decoder dec = enc.GetDecoder();
+                    char[] c = new char[enc.GetMaxCharCount(b.Length)];
                     int read;
 
                     while ((read = fileStream.Read(b, 0, b.Length)) > 0)
                     {
-                        // Decoding each chunk separately can split a multi-byte UTF-8 character
-                        // across two chunks.
-                        Gesendet.Body += enc.GetString(b, 0, read);
+                        Gesendet.Body += new string(c, 0, dec.GetChars(b, 0, read, c, 0));
                     }
                 }
                 #endregion
             }
-            catch (FileLoadException fle)
+            catch (IOException fle)
             {
                 #region exception3
                 FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);

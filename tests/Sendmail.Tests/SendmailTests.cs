@@ -67,7 +67,8 @@ namespace QuareVel.Sendmail.Tests
         [Fact]
         public void SendsMailWithBodyAndAttachment()
         {
-            string text = "Zeile eins äöü\nZeile zwei Grüße ß";
+            // The 'ä' at byte 1023 crosses the body file's first 1024-byte read.
+            string text = new string('a', 1023) + "äöü\nZeile zwei Grüße ß";
             File.WriteAllText(Path.Combine(dir, "body.txt"), text, new UTF8Encoding(false));
             File.WriteAllText(Path.Combine(dir, "result.txt"), "earlier run");
 
@@ -119,6 +120,10 @@ namespace QuareVel.Sendmail.Tests
 
                 Run(Call(attach: ""));
                 Assert.False(string.IsNullOrEmpty(Result()));
+
+                Run(Call(body: "fehlt.txt"));
+                Assert.Contains("Could not find file", Result());
+                Assert.Contains("fehlt.txt", Result());
                 Assert.Equal(0, server.ReceivedEmailCount);
             }
 
