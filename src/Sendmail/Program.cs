@@ -96,6 +96,7 @@ namespace QuareVel.Sendmail
                     AddText(fs, "program call was :sendmail -body " + body + " -f " + from + " -to " + to + " -server " + server + " -u " +
                                             login + " -pw 'password' -subject " + subject + " -attach " + attach + "\r\n");
                 }
+                fs.Close();
                 return;
                 #endregion
 
@@ -110,6 +111,7 @@ namespace QuareVel.Sendmail
                     AddText(fs, "program call was :sendmail -body " + body + " -f " + from + " -to " + to + " -server " + server + " -u " +
                                        login + " -pw 'password' -subject " + subject + " -attach " + attach + "\r\n");
                 }
+                fs.Close();
                 return;
                 #endregion
             }
@@ -131,10 +133,11 @@ namespace QuareVel.Sendmail
                     {
                         Gesendet.Body += new string(c, 0, dec.GetChars(b, 0, read, c, 0));
                     }
+                    Gesendet.Body += new string(c, 0, dec.GetChars(b, 0, 0, c, 0, true));
                 }
                 #endregion
             }
-            catch (IOException fle)
+            catch (Exception fle) when (fle is IOException || fle is ArgumentException)
             {
                 #region exception3
                 FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
@@ -142,6 +145,7 @@ namespace QuareVel.Sendmail
                 {
                     AddText(fs, fle.Message + "\r\n");
                 }
+                fs.Close();
                 return;
                 #endregion
 
@@ -163,11 +167,12 @@ namespace QuareVel.Sendmail
                 {
                     AddText(fs, ane.Message + "\r\n");
                 }
+                fs.Close();
                 return;
                 #endregion
 
             }
-            catch (ArgumentException ae)
+            catch (Exception ae) when (ae is ArgumentException || ae is IOException)
             {
                 #region exception5
                 FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
@@ -175,6 +180,7 @@ namespace QuareVel.Sendmail
                 {
                     AddText(fs, ae.Message + "\r\n");
                 }
+                fs.Close();
                 return;
                 #endregion
 
@@ -222,6 +228,7 @@ namespace QuareVel.Sendmail
                 AddText(fs, "program call was :sendmail -body " + body + " -f " + from + " -to " + to + " -server " + server + " -u " +
                                        login + " -pw 'password' -subject " + subject + " -attach " + attach + "\r\n");
 
+                fs.Close();
                 return;
                 #endregion
             }
@@ -240,6 +247,7 @@ namespace QuareVel.Sendmail
                 AddText(fs, "program call was :sendmail -body " + body + " -f " + from + " -to " + to + " -server " + server + " -u " +
                                       login + " -pw 'password' -subject " + subject + " -attach " + attach + "\r\n");
 
+                fs.Close();
                 return;
                 #endregion
             }
@@ -258,6 +266,7 @@ namespace QuareVel.Sendmail
                 AddText(fs, "program call was :sendmail -body " + body + " -f " + from + " -to " + to + " -server " + server + " -u " +
                                       login + " -pw 'password' -subject " + subject + " -attach " + attach + "\r\n");
 
+                fs.Close();
                 return;
                 #endregion
 
@@ -284,6 +293,7 @@ namespace QuareVel.Sendmail
                 AddText(fs, "program call was :sendmail -body " + body + " -f " + from + " -to " + to + " -server " + server + " -u " +
                                       login + " -pw 'password' -subject " + subject + " -attach " + attach + "\r\n");
 
+                fs.Close();
                 #endregion
             }
             #endregion
@@ -335,6 +345,7 @@ namespace QuareVel.Sendmail
                     // The message is written with no line break; this path then returns false and
                     // Main prints the usage text.
                     AddText(fs, myex6.ParamterExpection("from"));
+                    fs.Close();
                     return false;
                 }
                 catch (MyException ex)
@@ -356,6 +367,7 @@ namespace QuareVel.Sendmail
                 {
                     FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
                     AddText(fs, myex6.ParamterExpection("to"));
+                    fs.Close();
                     return false;
                 }
                 catch (MyException ex)

@@ -121,6 +121,12 @@ namespace QuareVel.Sendmail.Tests
                 Run(Call(attach: ""));
                 Assert.False(string.IsNullOrEmpty(Result()));
 
+                Run(Call(attach: "fehlt.att"));
+                Assert.Contains("fehlt.att", Result());
+
+                Run(Call(body: ""));
+                Assert.False(string.IsNullOrEmpty(Result()));
+
                 Run(Call(body: "fehlt.txt"));
                 Assert.Contains("Could not find file", Result());
                 Assert.Contains("fehlt.txt", Result());
@@ -139,7 +145,7 @@ namespace QuareVel.Sendmail.Tests
         public void ArgumentsParsesSwitches()
         {
             Arguments parsed = new Arguments(new[] { "-a", "1", "--b=2", "/c", "'3'", "-flag", "-A", "x",
-                                                     "-d", "\"4", "-e=f=g", "-last" });
+                                                     "-d", "\"4", "-e=f=g", "-pw", "h=i", "-last" });
 
             Assert.Equal("1", parsed["a"]);
             Assert.Equal("1", parsed["A"]);
@@ -148,6 +154,7 @@ namespace QuareVel.Sendmail.Tests
             Assert.Equal("true", parsed["flag"]);
             Assert.Equal("4", parsed["d"]);
             Assert.Equal("f=g", parsed["e"]);
+            Assert.Equal("h=i", parsed["pw"]);
             Assert.Equal("true", parsed["last"]);
             Assert.Null(parsed["missing"]);
         }

@@ -18,9 +18,9 @@ namespace QuareVel.CommandLine.Utility
         {
             Parameters = new StringDictionary();  
             // Split with count 3 gives 1 part for a plain value, 2 for "-name" (leading empty part
-            // plus name) and 3 for "-name=value"; only the first '=' splits, so "-a=b=c" keeps
-            // "b=c" as value.
-            Regex Spliter = new Regex(@"^-{1,2}|^/|=",    
+            // plus name) and 3 for "-name=value"; only the first '=' of a switch splits, so "-a=b=c"
+            // keeps "b=c" as value and a plain value such as "a=b" stays whole.
+            Regex Spliter = new Regex(@"^-{1,2}|^/|(?<=^[-/][^=]*)=",    
                                         RegexOptions.IgnoreCase | RegexOptions.Compiled);
             // Strips one optional quote at each end, so "'x'" becomes x; the quotes need not
             // match.
